@@ -25,7 +25,8 @@ namespace RalsaVel.Tests
             A3RHelper.SaveA3R(positions.Select(r => new particle { r = r }).ToArray(), Path.Combine(folder, "00000.a3r"));
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "RalsaVel.dll")) { WorkingDirectory = folder };
             viewer = Process.Start(start);
-            window = System.Text.Encoding.ASCII.GetString(Run("xdotool", "search --sync --onlyvisible --pid " + viewer.Id)).Trim();
+            window = System.Text.Encoding.ASCII.GetString(Run("timeout", "30 xdotool search --sync --onlyvisible --pid " + viewer.Id)).Trim();
+            // A viewer that dies before its window shows leaves no window id, and Shot then fails.
             // Wait for the first frame that shows anything.
             for (int i = 0; i < 100 && Lit(Shot()) == 0; i++) Thread.Sleep(100);
         }
