@@ -179,7 +179,7 @@ namespace a3r
             {
                 var header = new A3RHeader();
                 var startIndex = 0;
-                // Field widths come from the getters, which always return 4, 4, 4 and 8 bytes. A
+                // Field widths come from the getters, which always return 4, 4, 4, 12 and 8 bytes. A
                 // shorter input leaves Take with too few bytes and BitConverter throws.
                 header.FileTypeBytes = input.Skip(startIndex).Take(header.FileTypeBytes.Length).ToArray();
                 startIndex += header.FileTypeBytes.Length;
@@ -187,6 +187,8 @@ namespace a3r
                 startIndex += header.ParticlesCountBytes.Length;
                 header.DataStartBytes = input.Skip(startIndex).Take(header.DataStartBytes.Length).ToArray();
                 startIndex += header.DataStartBytes.Length;
+                header.VersionBytes = input.Skip(startIndex).Take(header.VersionBytes.Length).ToArray();
+                startIndex += header.VersionBytes.Length;
                 header.ParticleRadiusBytes = input.Skip(startIndex).Take(header.ParticleRadiusBytes.Length).ToArray();
                 startIndex += header.ParticleRadiusBytes.Length;
                 return header;
