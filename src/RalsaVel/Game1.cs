@@ -18,7 +18,7 @@ namespace RalsaVel
     {
         GraphicsDeviceManager graphics;
         SpriteBatch spriteBatch;
-        Model Plane;
+        Model ball;
         float aspectRatio;
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace RalsaVel
             // Create a new SpriteBatch, which can be used to draw textures.
             spriteBatch = new SpriteBatch(GraphicsDevice);
 
-            Plane = Content.Load<Model>("Models\\ball");
+            ball = Content.Load<Model>("Models\\ball");
 
             // Taken once from the 640x480 back buffer, about 1.33.
             aspectRatio = graphics.GraphicsDevice.Viewport.AspectRatio;
@@ -193,7 +193,7 @@ namespace RalsaVel
                 // The view and projection matrices do not depend on the particle, so every
                 // particle gets the same ones. The projection clips anything nearer than 1 or
                 // farther than 10000 units from the camera.
-                DrawModel(Plane, particles[i].r, a,
+                DrawModel(ball, particles[i].r, a,
                     Matrix.CreateLookAt(cameraPosition, cameraTarget, cameraUpVector),
                     Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), aspectRatio, 1.0f, 10000.0f));
             }
