@@ -32,7 +32,7 @@ namespace RalsaVel
         /// </summary>
         float forward_speed = 3;
         Vector3 cameraPosition = new Vector3(100.0f, 0.0f, 0.0f);
-        Vector3 cameraTarget = new Vector3(0.0f, 0.0f, 0.0f);
+        Vector3 cameraTarget = Vector3.Zero;
         Vector3 cameraUpVector = Vector3.Up;
 
         float a;
