@@ -139,9 +139,9 @@ namespace a3r
                 {
                     var encoder = new ASCIIEncoding();
                     // Same padding rule as the file type, with 12 bytes.
-                    var typeBytes = new byte[12];
-                    encoder.GetBytes(_version, 0, _version.Length, typeBytes, 0);
-                    return typeBytes;
+                    var versionBytes = new byte[12];
+                    encoder.GetBytes(_version, 0, _version.Length, versionBytes, 0);
+                    return versionBytes;
                 }
                 set
                 {
@@ -200,7 +200,7 @@ namespace a3r
                 var particlesCountBytes = ParticlesCountBytes;
                 var dataStartBytes = DataStartBytes;
                 var versionBytes = VersionBytes;
-                var particleRadius = ParticleRadiusBytes;
+                var particleRadiusBytes = ParticleRadiusBytes;
 
                 // The fields fill 32 of these 40 bytes; the last 8 stay zero.
                 var returnBytes = new byte[40];
@@ -214,8 +214,8 @@ namespace a3r
                 copyToIndex += dataStartBytes.Length;
                 versionBytes.CopyTo(returnBytes, copyToIndex);
                 copyToIndex += versionBytes.Length;
-                particleRadius.CopyTo(returnBytes, copyToIndex);
-                copyToIndex += particleRadius.Length;
+                particleRadiusBytes.CopyTo(returnBytes, copyToIndex);
+                copyToIndex += particleRadiusBytes.Length;
 
                 return returnBytes;
             }
