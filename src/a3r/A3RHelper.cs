@@ -73,9 +73,9 @@ namespace a3r
                 for (int i = 0; i < particles.Length; i++)
                 {
                     var particle = particles[i];
-                    writer.Write((float)particle.r.X);
-                    writer.Write((float)particle.r.Y);
-                    writer.Write((float)particle.r.Z);
+                    writer.Write(particle.r.X);
+                    writer.Write(particle.r.Y);
+                    writer.Write(particle.r.Z);
                 }
                 writer.Close();
                 file.Close();
